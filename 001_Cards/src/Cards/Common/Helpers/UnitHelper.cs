@@ -10,7 +10,7 @@ namespace Cards.Common.Helpers
         private static double CmToPx = 37.79527559055118;
         private static double PxToCm = 0.026458333333333337;
 
-        public static double ConvertToPixels(double cm, double ppi = 96.0)
+        public static double ConvertToPixels(this double cm, double ppi = 96.0)
         {
             // The result is rounded to whole units, so a round trip loses precision; for example 1
             // cm gives 38 px, which converts back to 1 cm.

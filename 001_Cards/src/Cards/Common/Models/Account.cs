@@ -1,5 +1,4 @@
 using Cards.Common.Models;
-using InPixio.Common.Portable.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -20,7 +20,7 @@ namespace Cards.Common.Models
 
 		public enum StateEnum
 		{
-			Edit,
+			Draft,
 			Pending,
 			Sent
 		}

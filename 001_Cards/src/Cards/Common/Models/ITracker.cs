@@ -5,6 +5,11 @@ namespace Cards.Common.Models
     /// </summary>
     public interface ITracker
     {
+        /// <summary>
+        /// Identifies this run of the app; the price request sends it to the server.
+        /// </summary>
+        string SessionId { get; }
+
         void TrackApp(string screen);
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace Cards.Common.Models
                 // The order list and RootUrl are kept in _userInfo because GetFromServer builds
                 // its job and thumbnail URLs from this same response.
                 _userInfo = await _account.GetUserInfo(true);
-                if (_userInfo.Status != BasicResponse.StatusEnum.Success) return false;
+                if (_userInfo.Status != KnownStatus.ok) return false;
 
                 var tasks = new List<Task<bool>>();
                 foreach (var order in _userInfo.Orders)

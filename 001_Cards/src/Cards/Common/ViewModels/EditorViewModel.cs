@@ -482,7 +482,7 @@ namespace Cards.Common.ViewModels
 
       var res = await _uiManager.MessageDialog(message, _settings.GetRes("Dlg_ConfirmSendOK"), _settings.GetRes("Cancel"), _settings.GetRes("Dlg_ConfirmSendCaption"));
 
-      if (res != MessageDialogResult.OK) return;
+      if (res != MessageDialogResult.LeftButton) return;
 
       IsSending = true;
       _tracker.TrackAppEvent("editor", "sendcard", "process");

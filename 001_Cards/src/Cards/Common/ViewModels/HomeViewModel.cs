@@ -136,7 +136,7 @@ namespace Cards.Common.ViewModels
 
     public bool IsTuto
     {
-      get { return false; }
+      get { return _settings.GetLocalSettings("Tuto.Home") == null; }
       set
       {
         // A null setting means the tutorial is shown, and "hidden" means it was closed.
@@ -147,7 +147,7 @@ namespace Cards.Common.ViewModels
 
     public bool HideLaunchImage
     {
-      get { return false; }
+      get { return _settings.GetLocalSettings("HideLaunchImage") != null; }
       set
       {
         // The setting is written only when the value differs from the getter's result.

@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+using Cards.Common.Helpers;
+using Cards.Common.Models;
+using Cards.Common.Tools;
+using Cards.Common.ViewModels;
+using Xunit;
+
+namespace Cards.Tests
+{
+    public class LibraryRulesTests
+    {
+        private static Recipient Address(string country) => new Recipient
+        {
+            Name = "Ann Lee", Street = "1 Main St", PostalCode = "75001", City = "Paris", CountryISO = country
+        };
+
+        [Fact]
+        public void Recipient_is_valid_only_with_a_known_country_and_every_field_but_region()
+        {
+            Assert.True(Address("FR").IsValid());
+            Assert.True(Address("US").IsValid()); // Region is not required
+
+            var noPostalCode = Address("FR");
+            noPostalCode.PostalCode = " ";
+            Assert.False(noPostalCode.IsValid());
+            Assert.False(Address("ZZ").IsValid());
+            Assert.False(Address(null).IsValid());
+        }
+
+        [Fact]
+        public void Formatted_address_follows_the_country_order_and_skips_empty_fields()
+        {
+            var fr = Address("FR");
+            Assert.Equal($"Ann Lee\n1 Main St\n75001\nParis\n{fr.Country}", fr.ToFormattedAddress());
+
+            var us = Address("US");
+            us.Region = "NY";
+            Assert.Equal($"Ann Lee\n1 Main St\nParis\nNY\n75001\n{us.Country}", us.ToFormattedAddress());
+
+            var gb = Address("GB");
+            gb.Street = "";
+            Assert.Equal($"Ann Lee\nParis\n75001\n{gb.Country}", gb.ToFormattedAddress());
+        }
+
+        [Fact]
+        public void Countries_are_found_by_code_once_each()
+        {
+            var recipient = new Recipient { CountryISO = "de" };
+            Assert.Equal("DE", recipient.GetCountryInfo().Code);
+            Assert.False(string.IsNullOrEmpty(recipient.Country));
+            Assert.Contains("Germany", recipient.GetCountryInfo().AltNamesNoDiacritics);
+            Assert.Equal(CountryHelper.Countries.Count, CountryHelper.Countries.Select(c => c.Code).Distinct().Count());
+            Assert.Null(new Recipient { CountryISO = "ZZ" }.Country);
+        }
+
+        [Fact]
+        public void Price_takes_the_sale_price_and_formats_with_the_currency()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            var sale = new ProductPrice { RegularPrice = 4.99, SalePrice = 3.5, Currency = "EUR" };
+            Assert.Equal(3.5, sale.GetPrice());
+            Assert.Equal("3.50 EUR", sale.PriceStr);
+            Assert.Equal("4.99 EUR", sale.RegularPriceStr);
+            Assert.Equal("3.50 EUR", sale.SalePriceStr);
+
+            var regular = new ProductPrice { RegularPrice = 4.99, Currency = "EUR" };
+            Assert.Equal("4.99 EUR", regular.PriceStr);
+            Assert.Null(regular.SalePriceStr);
+
+            var noCurrency = new ProductPrice { RegularPrice = 4.99, SalePrice = 3.5 };
+            Assert.Equal("3.5", noCurrency.PriceStr);
+            Assert.Null(noCurrency.SalePriceStr);
+        }
+
+        [Fact]
+        public void Fictive_credits_never_fall_below_zero()
+        {
+            Assert.Equal(0, new UserInfo { Credits = 2, PendingCredits = 1, PendingCards = 5 }.FictiveCredits);
+            Assert.Equal(2, new UserInfo { Credits = 2, PendingCredits = 1, PendingCards = 1 }.FictiveCredits);
+        }
+
+        [Fact]
+        public void Collection_pushes_changes_of_the_items_it_holds_only()
+        {
+            var list = new ObservableCollectionProperty<Recipient>();
+            var changes = new List<string>();
+            list.ItemPropertyChangedObservable.Subscribe(e => changes.Add(e.PropertyName));
+            var kept = new Recipient();
+            var removed = new Recipient();
+            list.Add(kept);
+            list.Add(removed);
+            list.Remove(removed);
+
+            kept.City = "Lyon";
+            removed.City = "Nice";
+            list.Clear();
+            kept.Name = "Bo";
+
+            Assert.Equal(new[] { "City" }, changes);
+        }
+
+        private static EditorViewModel NewEditor(TestServices services)
+        {
+            var editor = new EditorViewModel(services);
+            editor.NewCard();
+            return editor;
+        }
+
+        [Fact]
+        public void Message_is_required_and_its_error_clears_once_written()
+        {
+            var editor = NewEditor(new TestServices());
+            editor.MessageText = " ";
+            Assert.True(editor.HasErrors);
+            Assert.Equal(new[] { "Error_EmptyField" }, editor.GetErrors("MessageText").Cast<string>());
+
+            editor.MessageText = "Hello";
+            Assert.False(editor.HasErrors);
+            editor.Dispose();
+        }
+
+        [Fact]
+        public void Recipient_commands_keep_the_current_number_within_the_list()
+        {
+            var services = new TestServices();
+            var editor = NewEditor(services);
+            Assert.Single(editor.Recipients);
+            Assert.Equal("FR", editor.CurRecipient.CountryISO);
+            Assert.False(editor.RemoveRecipientCmd.CanExecute(null));
+
+            editor.AddRecipientCmd.Execute(null);
+            editor.AddRecipientCmd.Execute(null);
+            Assert.Equal(3, editor.Recipients.Count);
+            Assert.Equal(3, editor.CurRecipientNum);
+            Assert.False(editor.NextRecipientCmd.CanExecute(null));
+
+            editor.PreviousRecipientCmd.Execute(null);
+            editor.PreviousRecipientCmd.Execute(null);
+            Assert.Equal(1, editor.CurRecipientNum);
+            Assert.False(editor.PreviousRecipientCmd.CanExecute(null));
+            editor.PreviousRecipientCmd.Execute(null);
+            Assert.Equal(1, editor.CurRecipientNum);
+
+            editor.NextRecipientCmd.Execute(null);
+            editor.NextRecipientCmd.Execute(null);
+            editor.CurRecipient.Name = "Last";
+            editor.RemoveRecipientCmd.Execute(null); // the last one: the number steps back
+            Assert.Equal(2, editor.Recipients.Count);
+            Assert.Equal(2, editor.CurRecipientNum);
+            Assert.DoesNotContain(editor.Recipients, r => r.Name == "Last");
+            Assert.Equal(2, editor.CardObject.Recipients.Count);
+
+            editor.RemoveRecipientCmd.Execute(null);
+            Assert.Single(editor.Recipients);
+            Assert.False(editor.RemoveRecipientCmd.CanExecute(null));
+            editor.RemoveRecipientCmd.Execute(null);
+            Assert.Single(editor.Recipients);
+            editor.Dispose();
+        }
+
+        [Fact]
+        public async Task Card_with_an_empty_message_is_not_sent()
+        {
+            var services = new TestServices();
+            var editor = NewEditor(services);
+            var recipientRequired = false;
+            editor.OnRecipientRequired.Subscribe(_ => recipientRequired = true);
+            editor.Image = new byte[] { 1 };
+            var r = editor.CurRecipient;
+            r.Name = "Ann"; r.Street = "1 rue"; r.PostalCode = "75001"; r.City = "Paris";
+
+            await editor.SendCard();
+
+            Assert.True(recipientRequired);
+            Assert.False(editor.IsFront); // turned to the side holding the message
+            Assert.Equal(new[] { "Error_EmptyField" }, editor.GetErrors("MessageText").Cast<string>());
+            Assert.Empty(services.Navigation.Requests);
+            Assert.False(editor.IsLoading);
+            editor.Dispose();
+        }
+    }
+}
