@@ -14,9 +14,10 @@ using Cards.Common.Models;
 using Cards.Common.ViewModels;
 using Cards.Models;
 using SolneVo.Controls;
-using SolneVo.Helpers;
 using ReactiveUI;
 using Rect = System.Windows.Rect;
+using AddressBook = Cards.Common.Models.AddressBook;
+using CardObject = Cards.Models.CardObject;
 using Thickness = System.Windows.Thickness;
 using UserControl = System.Windows.Controls.UserControl;
 

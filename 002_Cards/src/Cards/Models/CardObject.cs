@@ -9,7 +9,6 @@ using System.Windows.Media.Imaging;
 using Newtonsoft.Json;
 using Cards.Common.Helpers;
 using Cards.Common.Models;
-using Cards.Common.Notifications;
 using Cards.Helpers;
 using System.Net;
 

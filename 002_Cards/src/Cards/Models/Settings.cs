@@ -13,7 +13,8 @@ namespace Cards.Models
 
         public Settings()
         {
-            PrintServiceUrl = "https://print.example/";
+            // settings.json beside the exe may point the app at another print service.
+            PrintServiceUrl = LocalSettings.App.Get("PrintServiceUrl") as string ?? "https://print.example/";
             ProductId = 8;
             AppId = "InstaCards WPF";
             AppPlatform = "Windows Desktop";

@@ -2,9 +2,6 @@
 
 using Cards.Common;
 using Cards.Common.ViewModels;
-using InPixio.Controls;
-using InPixio.Framework;
-using InPixio.Framework.Mvvm;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -12,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.Win32;
 using System.Linq;
-using InPixio.Framework.Analytics;
 using Cards.Common.Models;
 using Size = System.Windows.Size;
 using Rect = Cards.Common.Models.Rect;
