@@ -56,6 +56,10 @@ namespace Cards.Views
 				paymentLogo.Visibility = prices.Value.Any(x => !x.IsGift) ? Visibility.Visible : Visibility.Collapsed;
 			});
 
+			// A PasswordBox cannot be bound: each hands its password to the view model.
+			this.PasswordElement.PasswordChanged += (s, e) => ViewModel.Password = PasswordElement.Password;
+			this.Password1Element.PasswordChanged += (s, e) => ViewModel.Password1 = Password1Element.Password;
+			this.Password2Element.PasswordChanged += (s, e) => ViewModel.Password2 = Password2Element.Password;
 			this.rest.MouseUp += rest_Click;
 			this.pricesList.AddHandler(ClickableListBoxItem.ClickEvent, new RoutedEventHandler(pricesList_ItemClick), true);
 		}
