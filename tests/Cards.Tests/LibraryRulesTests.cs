@@ -183,5 +183,71 @@ namespace Cards.Tests
             Assert.False(editor.IsLoading);
             editor.Dispose();
         }
+        [Fact]
+        public async Task Opening_a_saved_card_moves_its_old_single_recipient_into_the_list()
+        {
+            var services = new TestServices();
+            var saved = (MemoryCard)services.Cards.CreateNew();
+            saved.Message = "Old card";
+            saved.MessageFontSize = 16;
+            saved.MessageAlignment = 2;
+#pragma warning disable 612
+            saved.Recipient = Address("FR");
+#pragma warning restore 612
+            saved.Recipients = new List<Recipient> { new Recipient { Name = "Bob", CountryISO = "GB" } };
+            await saved.Save(false);
+            var editor = new EditorViewModel(services);
+            var loaded = new TaskCompletionSource<bool>();
+            editor.CardLoaded.Subscribe(_ => loaded.TrySetResult(true));
+
+            editor.LoadCard(saved.Id);
+            await loaded.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+            Assert.Equal("Old card", editor.MessageText);
+            Assert.Equal(16, editor.MessageFontSize);
+            Assert.Equal(2, editor.MessageAlignment);
+            Assert.Equal(new[] { "Ann Lee", "Bob" }, editor.Recipients.Select(r => r.Name));
+#pragma warning disable 612
+            Assert.Null(editor.CardObject.Recipient);
+#pragma warning restore 612
+            Assert.Equal(2, editor.CardObject.Recipients.Count);
+            Assert.False(editor.IsLoading);
+            editor.Dispose();
+        }
+
+        [Fact]
+        public void Chosen_contact_fills_the_current_recipient_trimmed()
+        {
+            var services = new TestServices();
+            var editor = NewEditor(services);
+            editor.AddRecipientCmd.Execute(null);
+            services.UI.Contact = new Recipient { Name = " Ann ", Street = "1 Main St ", City = " Leeds", PostalCode = "LS1", CountryISO = "GB" };
+
+            editor.ContactCmd.Execute(null);
+
+            var filled = editor.Recipients[1];
+            Assert.Equal(new[] { "Ann", "1 Main St", "Leeds", "LS1", "GB" }, new[] { filled.Name, filled.Street, filled.City, filled.PostalCode, filled.CountryISO });
+            Assert.Null(editor.Recipients[0].Name);
+            Assert.Equal("Ann", editor.CardObject.Recipients[1].Name);
+            editor.Dispose();
+        }
+
+        [Fact]
+        public void Home_tutorial_and_launch_image_follow_their_settings()
+        {
+            var services = new TestServices();
+            services.Add<IAccount>(new Account(services));
+            var home = new HomeViewModel(services);
+
+            Assert.True(home.IsTuto);
+            home.CloseTutoCmd.Execute(null);
+            Assert.False(home.IsTuto);
+            Assert.Equal("hidden", services.Settings.GetLocalSettings("Tuto.Home"));
+
+            Assert.False(home.HideLaunchImage);
+            home.HideLaunchImage = true;
+            Assert.True(home.HideLaunchImage);
+            home.Dispose();
+        }
     }
 }

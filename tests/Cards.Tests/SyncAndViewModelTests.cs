@@ -175,6 +175,18 @@ namespace Cards.Tests
             Assert.Equal("Bob", home.DraftCards.Single().Title);
             Assert.Equal(new[] { drafts[1].Id }, await services.Cards.GetIds("draft"));
             Assert.Empty(home.SelectedDraftCards);
+
+            // a new draft comes first, an edited one moves to the top, a deleted one leaves
+            var added = services.Cards.CreateNew();
+            added.Recipients = new List<Recipient> { Address("Zoe") };
+            await added.Save();
+            await Wait.Until(() => home.DraftCards.Count == 2 && home.DraftCards[0].Title == "Zoe", "the new draft");
+            var edited = await services.Cards.Load(drafts[1].Id);
+            edited.Recipients[0].Name = "Bea";
+            await edited.Save();
+            await Wait.Until(() => home.DraftCards.Select(c => c.Title).SequenceEqual(new[] { "Bea", "Zoe" }), "the edited draft");
+            await edited.Delete();
+            await Wait.Until(() => home.DraftCards.Select(c => c.Title).SequenceEqual(new[] { "Zoe" }), "the deleted draft");
             home.Dispose();
         }
     }

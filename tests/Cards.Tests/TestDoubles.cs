@@ -49,8 +49,9 @@ namespace Cards.Tests
     public class TestUIManager : IUIManager
     {
         public MessageDialogResult DialogResult = MessageDialogResult.LeftButton;
+        public Recipient Contact;
         public readonly List<string> Toasts = new List<string>();
-        public Task<Recipient> ContactPicker() => Task.FromResult<Recipient>(null);
+        public Task<Recipient> ContactPicker() => Task.FromResult(Contact);
         public Task<MessageDialogResult> MessageDialog(string message, string leftButton, string rightButton = null, string caption = null) => Task.FromResult(DialogResult);
         public void ShowToast(string message) { lock (Toasts) Toasts.Add(message); }
     }
