@@ -19,13 +19,6 @@ namespace Cards.Tests
             _service = service;
         }
 
-        private PrintJob Job(TestServices services, params string[] names) => new PrintJob(services.Settings)
-        {
-            Recipients = names.Select(n => new Recipient { Name = n, Street = "1 rue", PostalCode = "75001", City = "Paris", CountryISO = "FR" }).ToList(),
-            Text = "Hello", FontFamily = "Arial", FontSize = "16", TextAlignment = "Right",
-            ImageData = Convert.ToBase64String(new byte[] { 1, 2, 3 }), PreviewFrontData = Convert.ToBase64String(new byte[] { 4, 5 })
-        };
-
         [Fact]
         public async Task Register_then_sign_in_tells_ok_wrong_password_and_unreachable_apart()
         {
@@ -111,7 +104,7 @@ namespace Cards.Tests
         public async Task Gift_is_listed_until_claimed_and_credits_once()
         {
             var (_, account) = await _service.SignedIn();
-            var gift = Assert.Single((await account.GetPrices()).Where(p => p.IsGift));
+            var gift = Assert.Single(await account.GetPrices(), p => p.IsGift);
             Assert.Equal(1, gift.Quantity);
 
             Assert.True(await account.GetGift(gift.GiftId));
@@ -128,11 +121,11 @@ namespace Cards.Tests
         {
             var (services, account) = await _service.SignedIn(credits: 2);
 
-            var refused = await account.SendCard(Job(services, "A", "B", "C"));
+            var refused = await account.SendCard(PrintService.Job(services, "A", "B", "C"));
             Assert.NotEqual(KnownStatus.ok, refused.Status);
             Assert.Equal("not enough credits", refused.ErrMessage);
 
-            var sent = await account.SendCard(Job(services, "A", "B"));
+            var sent = await account.SendCard(PrintService.Job(services, "A", "B"));
             Assert.Equal(KnownStatus.ok, sent.Status);
             var info = await account.GetUserInfo();
             Assert.Equal(0, info.Credits);

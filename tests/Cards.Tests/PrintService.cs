@@ -47,6 +47,16 @@ namespace Cards.Tests
             return (services, account);
         }
 
+        public static Recipient Address(string name) => new Recipient { Name = name, Street = "1 rue", PostalCode = "75001", City = "Paris", CountryISO = "FR" };
+
+        /// <summary>A print job to the named recipients, as the editor builds one.</summary>
+        public static PrintJob Job(TestServices services, params string[] names) => new PrintJob(services.Settings)
+        {
+            Recipients = names.Select(Address).ToList(),
+            Text = "Hello", FontFamily = "Arial", FontSize = "16", TextAlignment = "Right", BorderBrush = "#000000",
+            ImageData = Convert.ToBase64String(new byte[] { 1, 2, 3 }), PreviewFrontData = Convert.ToBase64String(new byte[] { 4, 5 })
+        };
+
         public void SetCredits(string email, int credits)
         {
             lock (Store.Lock) Store.Users[email].Credits = credits;

@@ -27,15 +27,6 @@ namespace Cards.Tests
             _service = service;
         }
 
-        private static Recipient Address(string name) => new Recipient { Name = name, Street = "1 rue", PostalCode = "75001", City = "Paris", CountryISO = "FR" };
-
-        private static PrintJob Job(TestServices services, params string[] names) => new PrintJob(services.Settings)
-        {
-            Recipients = names.Select(Address).ToList(),
-            Text = "Hello", FontFamily = "Arial", FontSize = "16", TextAlignment = "Right", BorderBrush = "#000000",
-            ImageData = Convert.ToBase64String(new byte[] { 1, 2, 3 }), PreviewFrontData = Convert.ToBase64String(new byte[] { 4, 5 })
-        };
-
         private async Task<JObject> OrderedJob(int orderId)
         {
             using (var client = new HttpClient())
@@ -48,8 +39,8 @@ namespace Cards.Tests
             var (services, account) = await _service.SignedIn(credits: 3);
             var book = new MemoryAddressBook();
             services.Add<AddressBook>(book);
-            var first = await account.SendCard(Job(services, "Ann", "Bob"));
-            await account.SendCard(Job(services, "Ann"));
+            var first = await account.SendCard(PrintService.Job(services, "Ann", "Bob"));
+            await account.SendCard(PrintService.Job(services, "Ann"));
             var sync = new Synchronize(services);
 
             Assert.True(await sync.Do());
@@ -141,7 +132,7 @@ namespace Cards.Tests
         {
             var card = services.Cards.CreateNew();
             card.CreateDate = created;
-            card.Recipients = names.Select(Address).ToList();
+            card.Recipients = names.Select(PrintService.Address).ToList();
             await card.Save(false);
         }
 
@@ -149,8 +140,8 @@ namespace Cards.Tests
         public async Task Home_lists_cards_newest_first_and_deletes_the_selected_drafts()
         {
             var (services, account) = await _service.SignedIn(credits: 2);
-            await account.SendCard(Job(services, "Old"));
-            await account.SendCard(Job(services, "New"));
+            await account.SendCard(PrintService.Job(services, "Old"));
+            await account.SendCard(PrintService.Job(services, "New"));
             await Draft(services, new DateTime(2026, 1, 1), "Ann");
             await Draft(services, new DateTime(2026, 1, 3), "", "Eve");
             await Draft(services, new DateTime(2026, 1, 2), "Bob", "Cy", "Di");
@@ -178,7 +169,7 @@ namespace Cards.Tests
 
             // a new draft comes first, an edited one moves to the top, a deleted one leaves
             var added = services.Cards.CreateNew();
-            added.Recipients = new List<Recipient> { Address("Zoe") };
+            added.Recipients = new List<Recipient> { PrintService.Address("Zoe") };
             await added.Save();
             await Wait.Until(() => home.DraftCards.Count == 2 && home.DraftCards[0].Title == "Zoe", "the new draft");
             var edited = await services.Cards.Load(drafts[1].Id);
