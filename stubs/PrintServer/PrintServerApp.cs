@@ -1,6 +1,7 @@
 // Stand-in for the print service: every endpoint the Account client, Synchronize and the
 // program call, answered from the in-memory PrintStore. Billing always answers unpaid and the
 // serial check always refuses.
+using System.Net;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Http.Features;
@@ -216,6 +217,19 @@ public static class PrintServerApp
                 }
                 return Results.Json(new { Status = 1, login, password = s.Users[login].Password });
             }
+        });
+
+        // The stand-in Facebook sign-in dialog that stubs/Facebook sends the browser to.
+        app.MapGet("/stub/facebook/dialog", (string redirect_uri) =>
+        {
+            if (string.IsNullOrEmpty(redirect_uri)) return Results.BadRequest();
+            var code = Guid.NewGuid().ToString("N");
+            var cancel = Uri.EscapeDataString("The user cancelled the sign-in");
+            return Results.Content(
+                "<html><body><p>Stand-in Facebook sign-in: no Facebook account is used.</p>" +
+                $"<p><a href=\"{WebUtility.HtmlEncode($"{redirect_uri}?code={code}")}\">Continue</a></p>" +
+                $"<p><a href=\"{WebUtility.HtmlEncode($"{redirect_uri}?error=access_denied&error_description={cancel}")}\">Cancel</a></p></body></html>",
+                "text/html");
         });
 
         app.MapPost("/api/cards/log", (ApiRequest r) =>

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Cards.Common;
 using Cards.Common.Models;
+using Facebook;
 using Xunit;
 
 namespace Cards.Tests
@@ -158,12 +160,20 @@ namespace Cards.Tests
             Assert.NotEqual(KnownStatus.ok, (await account.FacebookLogin("")).Status);
             Assert.False(account.IsLogged());
 
-            var response = await account.FacebookLogin("fb-code-1");
+            // The code comes from the dialog's Continue link, as the login window reads it.
+            var redirectUri = _service.Url + "api/cards/fbredirect";
+            var loginUrl = new FacebookClient { AppId = "app" }.GetLoginUrl(new { scope = "basic_info,email", response_type = "popup", redirect_uri = redirectUri });
+            string page;
+            using (var client = new HttpClient())
+                page = await client.GetStringAsync(loginUrl);
+            var code = Regex.Match(page, "href=\"" + Regex.Escape(redirectUri) + "\\?code=(\\w+)\">Continue").Groups[1].Value;
+
+            var response = await account.FacebookLogin(code);
             Assert.Equal(KnownStatus.ok, response.Status);
             Assert.Equal(response.login, services.Passwords.UserName);
             Assert.Equal(response.password, services.Passwords.Password);
             Assert.Equal(KnownStatus.ok, (await account.GetUserInfo()).Status);
-            Assert.Equal(response.login, (await account.FacebookLogin("fb-code-1")).login);
+            Assert.Equal(response.login, (await account.FacebookLogin(code)).login);
         }
 
         [Fact]
