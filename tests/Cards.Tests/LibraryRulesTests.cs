@@ -78,6 +78,13 @@ namespace Cards.Tests
         }
 
         [Fact]
+        public void Centimetres_and_pixels_convert_both_ways_at_the_same_resolution()
+        {
+            Assert.Equal(1181, 10.0.ConvertToPixels(300));
+            Assert.Equal(10, UnitHelper.ConvertFromPixels(1181, 300));
+        }
+
+        [Fact]
         public void Fictive_credits_never_fall_below_zero()
         {
             Assert.Equal(0, new UserInfo { Credits = 2, PendingCredits = 1, PendingCards = 5 }.FictiveCredits);
@@ -160,6 +167,22 @@ namespace Cards.Tests
             Assert.False(editor.RemoveRecipientCmd.CanExecute(null));
             editor.RemoveRecipientCmd.Execute(null);
             Assert.Single(editor.Recipients);
+            editor.Dispose();
+        }
+
+        [Fact]
+        public async Task Leaving_the_editor_saves_a_draft_only_once_edited()
+        {
+            var services = new TestServices();
+            var editor = NewEditor(services);
+            editor.MessageFontFamily = "Arial"; // a style change alone, with no message
+            await editor.SaveCard();
+            Assert.Empty(services.Cards.Data);
+
+            editor.CurRecipient.Name = "Ann";
+            editor.MessageAlignment = 0; // a later style change keeps the earlier edit
+            await editor.SaveCard();
+            Assert.Equal("Ann", (await services.Cards.Load(editor.CardObject.Id)).Recipients[0].Name);
             editor.Dispose();
         }
 

@@ -19,7 +19,7 @@ namespace Cards.Common.Helpers
 
         public static double ConvertFromPixels(double px, double ppi = 96.0)
         {
-            return Math.Round(px * PxToCm * ppi / 96.0);
+            return Math.Round(px * PxToCm * 96.0 / ppi);
         }
     }
 }

@@ -165,12 +165,14 @@ namespace Cards.Common.Models
         {
             try
             {
-                var client = new HttpClient();
-                var response = await client.GetAsync(path);
-                response.EnsureSuccessStatusCode();
-                var job = await response.Content.ReadAsAsync<PrintJob>();
+                using (var client = new HttpClient())
+                using (var response = await client.GetAsync(path))
+                {
+                    response.EnsureSuccessStatusCode();
+                    var job = await response.Content.ReadAsAsync<PrintJob>();
 
-                return job;
+                    return job;
+                }
             }
             catch
             {

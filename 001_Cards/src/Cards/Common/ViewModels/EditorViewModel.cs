@@ -177,10 +177,10 @@ namespace Cards.Common.ViewModels
       {
         _IsFront = value;
         RaisePropertyChanged("IsFront");
-        // The tutorial getters depend on IsFront, so only the tutorial for the side now shown is
-        // re-raised.
-        if (IsFront) { this.RaisePropertyChanged(() => IsFrontTuto); }
-        else { this.RaisePropertyChanged(() => IsBackTuto); }
+        // The tutorial getters depend on IsFront, so both are re-raised: the side now hidden hides
+        // its tutorial too.
+        this.RaisePropertyChanged(() => IsFrontTuto);
+        this.RaisePropertyChanged(() => IsBackTuto);
       }
       get { return _IsFront; }
     }
@@ -708,17 +708,17 @@ namespace Cards.Common.ViewModels
       else if (e.Is(() => MessageFontFamily))
       {
         CardObject.MessageFontFamily = MessageFontFamily;
-        CardObjectIsDirty = !String.IsNullOrEmpty(MessageText);
+        CardObjectIsDirty |= !String.IsNullOrEmpty(MessageText);
       }
       else if (e.Is(() => MessageFontSize))
       {
         CardObject.MessageFontSize = MessageFontSize;
-        CardObjectIsDirty = !String.IsNullOrEmpty(MessageText);
+        CardObjectIsDirty |= !String.IsNullOrEmpty(MessageText);
       }
       else if (e.Is(() => MessageAlignment))
       {
         CardObject.MessageAlignment = MessageAlignment;
-        CardObjectIsDirty = !String.IsNullOrEmpty(MessageText);
+        CardObjectIsDirty |= !String.IsNullOrEmpty(MessageText);
       }
       else if (e.Is(() => BorderBrush))
       {
