@@ -162,7 +162,7 @@ namespace Cards.Tests
 
             // The code comes from the dialog's Continue link, as the login window reads it.
             var redirectUri = _service.Url + "api/cards/fbredirect";
-            var loginUrl = new FacebookClient { AppId = "app" }.GetLoginUrl(new { scope = "basic_info,email", response_type = "popup", redirect_uri = redirectUri });
+            var loginUrl = new FacebookClient { AppId = "app" }.GetLoginUrl(new { scope = "basic_info,email", response_type = "code", display = "popup", redirect_uri = redirectUri });
             string page;
             using (var client = new HttpClient())
                 page = await client.GetStringAsync(loginUrl);

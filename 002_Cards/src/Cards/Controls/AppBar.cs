@@ -8,6 +8,9 @@ namespace Cards.Controls
 	{
 		public static readonly DependencyProperty IsOpenProperty;
 
+		// The parent the right-click handler was attached to; Parent is already null on Unloaded.
+		private UIElement _parent;
+
 		static AppBar()
 		{
 			// Points to the default style so the theme template for AppBar is applied.
@@ -56,12 +59,13 @@ namespace Cards.Controls
 		/// </summary>
 		private void AppBar_Loaded(object sender, RoutedEventArgs e)
 		{
-			((UIElement)Parent).MouseRightButtonUp += Parent_Click;
+			_parent = (UIElement)Parent;
+			_parent.MouseRightButtonUp += Parent_Click;
 		}
 
 		private void AppBar_Unloaded(object sender, RoutedEventArgs e)
 		{
-			((UIElement)Parent).MouseRightButtonUp -= Parent_Click;
+			_parent.MouseRightButtonUp -= Parent_Click;
 		}
 
 		private void Parent_Click(object sender, MouseButtonEventArgs e)

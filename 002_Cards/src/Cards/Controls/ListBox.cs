@@ -30,7 +30,7 @@ namespace Cards.Controls
             return new ClickableListBoxItem();
         }
 
-        public static readonly DependencyProperty IsSelectableProperty = DependencyProperty.Register("IsSelectable", typeof(bool), typeof(AppBar), new PropertyMetadata(true));
+        public static readonly DependencyProperty IsSelectableProperty = DependencyProperty.Register("IsSelectable", typeof(bool), typeof(ClickableListBox), new PropertyMetadata(true));
     }
 
     /// <summary>

@@ -90,11 +90,11 @@ namespace Cards.Models
 
         public async override Task Delete(bool isSendMessage = true)
         {
-            // Id is not checked for null here, unlike the other members that guard on _isDeleted.
-            var path = Path.Combine(Paths.AppData, "cards", Id);
+            // A card that was never saved has no Id and no folder to remove.
+            var path = string.IsNullOrEmpty(Id) ? null : Path.Combine(Paths.AppData, "cards", Id);
             await Task.Run(() => 
             {
-                if (Directory.Exists(path))
+                if (path != null && Directory.Exists(path))
                     Directory.Delete(path, true);
             });
             // Set only after the folder is gone; from here on the object refuses to save or
@@ -239,9 +239,11 @@ namespace Cards.Models
 
         public async override Task DownloadThumb(Uri uri)
         {
-            WebClient client = new WebClient();
-            var folder = GetSaveFolder();
-            await client.DownloadFileTaskAsync(uri, Path.Combine(folder, "thumb.jpg"));
+            using (WebClient client = new WebClient())
+            {
+                var folder = GetSaveFolder();
+                await client.DownloadFileTaskAsync(uri, Path.Combine(folder, "thumb.jpg"));
+            }
         }
 
         public async override Task<Tuple<string, string>> GetImagesForSending(object photo)
@@ -290,8 +292,8 @@ namespace Cards.Models
 
         public override bool IsDraft()
         {
-            // Throws when Id is null, for example on a fresh card before its first save.
-            return Id.StartsWith("draft-");
+            // A fresh card has no Id before its first save; GetSaveFolder makes it a draft then.
+            return string.IsNullOrEmpty(Id) ? State == StateEnum.Draft : Id.StartsWith("draft-");
         }
     }
 }

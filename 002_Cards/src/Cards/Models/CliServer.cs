@@ -175,9 +175,9 @@ namespace Cards.Models
         public static void Request(Actions actions)
         {
             // Always writes to AppData\shell.txt, which matches a server built with Paths.AppData.
-            // OpenOrCreate does not append, so lines are written from the start of the file.
+            // Append keeps the lines the server has not read yet.
             var filePath = Path.Combine(Paths.AppData, FileName);
-            using (FileStream stream = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite))
+            using (FileStream stream = File.Open(filePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
             using (TextWriter writer = TextWriter.Synchronized(new StreamWriter(stream)))
             {
                 foreach (var item in actions)

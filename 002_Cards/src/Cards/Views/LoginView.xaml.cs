@@ -231,7 +231,8 @@ namespace Cards.Views
             var loginUrl = client.GetLoginUrl(new
             {
 				scope = "basic_info,email",
-				response_type = "popup",
+				response_type = "code",
+				display = "popup",
 				redirect_uri = redirectUri
 			});
             WebAuthWindow loginWindow = new WebAuthWindow(WebAuthWindow.AuthenticationOption.Url, loginUrl, new Uri(redirectUri));
