@@ -35,7 +35,7 @@ namespace Cards.Models
 
             // Returns a file URI; with the default empty fileName it points at the card folder
             // itself.
-            return "file://" + Path.Combine(Paths.AppData, "cards", Id, fileName);
+            return "file://" + Path.Combine(Paths.AppData, ParentFolderName, Id, fileName);
         }
 
         public string GetSaveFolder()
@@ -44,13 +44,13 @@ namespace Cards.Models
                 return null;
 
             // Save folder
-            string path = Path.Combine(Paths.AppData, "cards");
+            string path = Path.Combine(Paths.AppData, ParentFolderName);
             if (!Directory.Exists(path))
                 Directory.CreateDirectory(path);
 
             // Id
             if (string.IsNullOrEmpty(Id) && State == StateEnum.Draft)
-                Id = "draft-" + DateTime.Now.Ticks.ToString();
+                Id = DraftName + "-" + DateTime.Now.Ticks.ToString();
             else if (string.IsNullOrEmpty(Id))
                 throw new Exception("Unknown Id");
 
@@ -74,7 +74,7 @@ namespace Cards.Models
                 UnLock();
 
             string folder = GetSaveFolder();
-            string file = Path.Combine(folder, "data.json");
+            string file = Path.Combine(folder, DataName);
             // Serializes this object itself, so every public property that Json.NET picks up ends
             // up in data.json.
             var json = await JsonConvert.SerializeObjectAsync(this);
@@ -91,7 +91,7 @@ namespace Cards.Models
         public async override Task Delete(bool isSendMessage = true)
         {
             // A card that was never saved has no Id and no folder to remove.
-            var path = string.IsNullOrEmpty(Id) ? null : Path.Combine(Paths.AppData, "cards", Id);
+            var path = string.IsNullOrEmpty(Id) ? null : Path.Combine(Paths.AppData, ParentFolderName, Id);
             await Task.Run(() => 
             {
                 if (path != null && Directory.Exists(path))
@@ -130,7 +130,7 @@ namespace Cards.Models
             {
                 // File.Copy without overwrite; FileNotFoundException is an IOException, so a card
                 // that never had a photo is skipped quietly.
-                System.IO.File.Copy(Path.Combine(oldFolder, "photo.jpg"), Path.Combine(newFolder, "photo.jpg"));
+                File.Copy(Path.Combine(oldFolder, PhotoName), Path.Combine(newFolder, PhotoName));
             }
             catch (IOException) // Use wasn't open a photo yet
             { }   
@@ -148,7 +148,7 @@ namespace Cards.Models
 
             string folder = GetSaveFolder();
             // The photo is written before the crop is computed so UpdateThumb in Save can find it.
-            img.Save(Path.Combine(folder, "photo.jpg"));
+            img.Save(Path.Combine(folder, PhotoName));
 
             var settings =  ServiceProvider.Current.GetService<ISettings>();
             var imageSize = new Size(settings.CardWidthInCentimeters, settings.CardHeightInCentimeters);
@@ -186,7 +186,7 @@ namespace Cards.Models
 
             // Open
             string folder = GetSaveFolder();
-            string photoPath = Path.Combine(folder, "photo.jpg");
+            string photoPath = Path.Combine(folder, PhotoName);
 
             // A sent card with no local photo is restored by downloading the order image from the
             // account, matched by JobId.
@@ -242,7 +242,7 @@ namespace Cards.Models
             using (WebClient client = new WebClient())
             {
                 var folder = GetSaveFolder();
-                await client.DownloadFileTaskAsync(uri, Path.Combine(folder, "thumb.jpg"));
+                await client.DownloadFileTaskAsync(uri, Path.Combine(folder, ThumbName));
             }
         }
 
@@ -281,11 +281,11 @@ namespace Cards.Models
             await Task.Run(() =>
             {
                 string folder = GetSaveFolder();
-                string photoPath = Path.Combine(folder, "photo.jpg");
+                string photoPath = Path.Combine(folder, PhotoName);
                 if (File.Exists(photoPath))
                 {
                     var img = BitmapHelper.Load(photoPath);
-                    img.Save(Path.Combine(folder, "thumb.jpg"), ImageRect.ToInt32Rect(), targetSize);
+                    img.Save(Path.Combine(folder, ThumbName), ImageRect.ToInt32Rect(), targetSize);
                 }
             });
         }
@@ -293,7 +293,7 @@ namespace Cards.Models
         public override bool IsDraft()
         {
             // A fresh card has no Id before its first save; GetSaveFolder makes it a draft then.
-            return string.IsNullOrEmpty(Id) ? State == StateEnum.Draft : Id.StartsWith("draft-");
+            return string.IsNullOrEmpty(Id) ? State == StateEnum.Draft : Id.StartsWith(DraftName + "-");
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Cards.Models
         {
             try
             {
-                var file = Path.Combine(Paths.AppData, "cards", id, "data.json");
+                var file = Path.Combine(Paths.AppData, CardObject.ParentFolderName, id, CardObject.DataName);
                 if (File.Exists(file))
                     return await Task.Factory.StartNew(() => JsonConvert.DeserializeObject<CardObject>(File.ReadAllText(file)));
                 else
@@ -29,7 +29,7 @@ namespace Cards.Models
         {
             return await Task.Run<List<string>>(() =>
             {
-                var path = Path.Combine(Paths.AppData, "cards");
+                var path = Path.Combine(Paths.AppData, CardObject.ParentFolderName);
                 if (!Directory.Exists(path))
                     return new List<string>();
 
@@ -54,7 +54,7 @@ namespace Cards.Models
                {
                     // Recursive delete. A missing folder throws, and that exception comes out of
                     // WhenAll.
-                    Directory.Delete(Path.Combine(Paths.AppData, "cards", id), true);
+                    Directory.Delete(Path.Combine(Paths.AppData, CardObject.ParentFolderName, id), true);
                }));
             }
 
@@ -65,9 +65,9 @@ namespace Cards.Models
         {
             return await Task.Run(() =>
             {
-                var path = Path.Combine(Paths.AppData, "cards", id);
-                var json = Path.Combine(path, "data.json");
-                var thumb = Path.Combine(path, "thumb.jpg");
+                var path = Path.Combine(Paths.AppData, CardObject.ParentFolderName, id);
+                var json = Path.Combine(path, CardObject.DataName);
+                var thumb = Path.Combine(path, CardObject.ThumbName);
 
                 // A card counts as present only when both data.json and the thumbnail exist.
                 return File.Exists(json) && File.Exists(thumb);

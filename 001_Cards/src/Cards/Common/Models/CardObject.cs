@@ -26,7 +26,7 @@ namespace Cards.Common.Models
 		}
 
 		/// <summary>
-		/// With the default empty name this presumably yields the card's folder; pass DataName,
+		/// With the default empty name this yields the card's folder; pass DataName,
 		/// PhotoName or ThumbName for a file inside it.
 		/// </summary>
 		public abstract string GetPath( string fileName = "" );

@@ -223,7 +223,7 @@ namespace Cards.Common.ViewModels
     {
       IsLoading = true;
 
-      var ids = await _cardObjectManager.GetIds("draft");
+      var ids = await _cardObjectManager.GetIds(CardObject.DraftName);
       var list = await GetCards(ids);
 
       DraftCards.Clear();
@@ -287,7 +287,7 @@ namespace Cards.Common.ViewModels
       {
         Id = cardObject.Id,
         JobId = cardObject.Ref,
-        Image = cardObject.GetPath("thumb.jpg?" + Guid.NewGuid()),
+        Image = cardObject.GetPath(CardObject.ThumbName + "?" + Guid.NewGuid()),
         IsSent = cardObject.State == CardObject.StateEnum.Sent,
         CreateDate = cardObject.CreateDate.ToString("d"),
         SentDate = (cardObject.State == CardObject.StateEnum.Sent && cardObject.SentDate.HasValue ? cardObject.SentDate.Value.ToString("d") : null)
