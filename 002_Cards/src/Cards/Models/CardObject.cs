@@ -193,7 +193,7 @@ namespace Cards.Models
             if (!File.Exists(photoPath) && State != StateEnum.Draft && !string.IsNullOrEmpty(JobId))
             {
                 var user = await ServiceProvider.Current.GetService<IAccount>().GetUserInfo();
-                if (user.Status == 1)
+                if (user.Status == KnownStatus.ok)
                 {
                     var order = user.Orders.FirstOrDefault(x => x.Id.ToString() == JobId);
                     if (order != null)

@@ -31,7 +31,7 @@ namespace Cards.Models
             // Status 1 means success; anything else reports ErrMessage to the tracker and to the
             // user.
             var buy = await _account.GetBuyUrl(_price.Id);
-            if (buy.Status == 1)
+            if (buy.Status == KnownStatus.ok)
             {
                 var view = new Views.PaypalWindow() { Owner = Application.Current.MainWindow };
                 view.browser.Address = buy.Url;

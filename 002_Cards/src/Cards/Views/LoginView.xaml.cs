@@ -258,7 +258,7 @@ namespace Cards.Views
 
 			var response = await ServiceProvider.Current.GetService<cms.IAccount>().FacebookLogin(qs["code"]);
 			// Status 1 is the only value treated as a successful login.
-			if (response.Status != 1)
+			if (response.Status != cms.KnownStatus.ok)
 			{
 				await uiManager.MessageDialog(response.ErrMessage, "OK", null, null);
 				ViewModel.IsLoading = false;

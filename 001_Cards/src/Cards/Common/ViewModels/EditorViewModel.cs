@@ -528,7 +528,7 @@ namespace Cards.Common.ViewModels
       var result = await acct.SendCard(jobStep1);
       // Any status other than 1 counts as failure. The server message is shown and the editor
       // stays open.
-      if (result.Status != 1)
+      if (result.Status != KnownStatus.ok)
       {
         _tracker.TrackAppException("editor", "sendcard-server: " + result.ErrMessage);
         OnPopup.OnNext(_settings.GetRes("Error_SendFailed") + "\n" + result.ErrMessage);
