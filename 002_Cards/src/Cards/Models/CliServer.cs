@@ -149,7 +149,7 @@ namespace Cards.Models
                     {
                         var vm = new EditorViewModel(ServiceProvider.Current) { IsLoading = true };
                         vm.NewCard();
-                        ((INavigationManager)ServiceProvider.Current.GetService<INavigationManager>()).Request("Editor", vm);
+                        ServiceProvider.Current.GetService<INavigationManager>().Request("Editor", vm);
                         if (param != null && File.Exists(param))
                         {
                             try

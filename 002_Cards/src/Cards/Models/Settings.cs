@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Reflection;
 using System.Text;
 using Cards.Common.Models;
-using Cards.Models;
 
 namespace Cards.Models
 {

@@ -19,7 +19,7 @@ namespace Cards.Views
 {
     public partial class EditorView : ViewBase
     {
-        new public EditorViewModel ViewModel
+        public EditorViewModel ViewModel
         {
             get { return ((EditorViewModel)this.DataContext); }
             set { this.DataContext = value; }

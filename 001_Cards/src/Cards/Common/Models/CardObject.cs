@@ -41,7 +41,7 @@ namespace Cards.Common.Models
 
 		public abstract Task<object> PhotoPicker();
 
-		public abstract System.Threading.Tasks.Task DownloadThumb( Uri uri );
+		public abstract Task DownloadThumb( Uri uri );
 
 		public abstract Task<Tuple<string, string>> GetImagesForSending( object photo );
 
@@ -51,7 +51,7 @@ namespace Cards.Common.Models
 		{
 			// Defaults for a new card: 12pt message, created now, no recipients yet, white border.
 			MessageFontSize = 12.0;
-			CreateDate = System.DateTime.Now;
+			CreateDate = DateTime.Now;
 			Recipients = new List<Recipient>();
 			BorderBrush = "White";
 		}

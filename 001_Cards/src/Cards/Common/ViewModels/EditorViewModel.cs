@@ -522,10 +522,8 @@ namespace Cards.Common.ViewModels
         BorderThickness = string.Format("{0},{0},{0},{0}", _settings.BorderWidthInCentimeters.ToString(CultureInfo.InvariantCulture))
       };
 
-      var jobStep1 = printJob;
-
       _tracker.TrackAppEvent("editor", "sendcard", "server");
-      var result = await acct.SendCard(jobStep1);
+      var result = await acct.SendCard(printJob);
       // Any status other than 1 counts as failure. The server message is shown and the editor
       // stays open.
       if (result.Status != KnownStatus.ok)

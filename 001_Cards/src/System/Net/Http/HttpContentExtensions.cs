@@ -19,17 +19,14 @@ namespace System.Net.Http
         public static async Task<T> ReadAsAsync<T>(this HttpContent content)
         {
             var stringContents = await content.ReadAsStringAsync();
-            T results = JsonConvert.DeserializeObject<T>(stringContents);
-            return results;
+            return JsonConvert.DeserializeObject<T>(stringContents);
         }
 
         public static async Task<HttpResponseMessage> PostAsJsonAsync<T>(this HttpClient client, Uri requestUri, T value)
         {
-            var v = JsonConvert.SerializeObject(value);
             // The body is always sent as UTF-8 with the application/json media type.
-            StringContent content = new StringContent(v, Encoding.UTF8, "application/json");
-            var res = await client.PostAsync(requestUri, content);
-            return res;
+            StringContent content = new StringContent(JsonConvert.SerializeObject(value), Encoding.UTF8, "application/json");
+            return await client.PostAsync(requestUri, content);
         }
     }
 }
