@@ -141,9 +141,9 @@ namespace Cards
 
         private void CheckUpdate(IntPtr handle)
         {
-            var azUpdatePath = Path.Combine(Paths.App,
+            var liveUpdateDllPath = Path.Combine(Paths.App,
                 "LiveUpdateClientToolsu.dll");
-            if(File.Exists(azUpdatePath))
+            if(File.Exists(liveUpdateDllPath))
             {
                 var regKey = LocalSettings.App.Get("RegKey") as string;
                 if(regKey != null)

@@ -43,13 +43,13 @@ namespace Cards.Models
                 case "Account":
                     {
                         const bool DEF_FORCE = false;
-                        const int DEF_MODE = 1; // sign-in
+                        const int DEF_REQUESTED_CREDITS = 1; // one card
 
                         var login = ((MainWindow)Windows.Application.Current.MainWindow).login;
                         var force = DEF_FORCE;
-                        var mode = DEF_MODE;
-                        // A bool parameter sets only force. An int both sets the mode and forces
-                        // it.
+                        var requestedCredits = DEF_REQUESTED_CREDITS;
+                        // A bool parameter sets only force. An int, the credits a send needs, both
+                        // sets them and forces it.
                         if (parameter != null)
                         {
                             if (parameter is bool)
@@ -57,12 +57,11 @@ namespace Cards.Models
                             else if (parameter is int)
                             {
                                 force = true;
-                                mode = (int)parameter;
+                                requestedCredits = (int)parameter;
                             }
                         }
 
-                        // Mode 1 is sign-in, per the default above.
-                        login.ViewModel.ShowRequiredStartView(force, mode);
+                        login.ViewModel.ShowRequiredStartView(force, requestedCredits);
                         login.IsOpen = true;
                     }
                     break;
