@@ -100,7 +100,7 @@ namespace Cards.Models
 
             // Runs synchronously on the UI thread at idle priority, since the commands touch
             // windows and navigation.
-            _dispatcher.Invoke((Action)(() => { Do(lines); }), System.Windows.Threading.DispatcherPriority.ContextIdle);
+            _dispatcher.Invoke(() => { Do(lines); }, System.Windows.Threading.DispatcherPriority.ContextIdle);
         }
 
         async void Do(IEnumerable<string> lines)
